@@ -29,6 +29,9 @@ namespace Syrarel.SyncClient.Common.AuthenticationService
         
         /// <remarks/>
         NetworkError,
+        
+        /// <remarks/>
+        AuthenticationError,
     }
     
     /// <remarks/>
