@@ -1,6 +1,6 @@
 using PortableDeviceApiLib;
 using PortableDeviceTypesLib;
-using MTPFileManager;
+using Syrarel.Mobile.MTPFileManager;
 using System.Windows.Forms;
 
 namespace Syrarel.SyncClient.MTPPlugin

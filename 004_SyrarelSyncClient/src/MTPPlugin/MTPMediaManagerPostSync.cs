@@ -274,7 +274,7 @@ namespace Syrarel.SyncClient.MTPPlugin
             _statusEventArgs.ItemTotal = _sessionTotalCount;
             _statusEventArgs.ProgressPosition = (int)args.Transfered;
             _statusEventArgs.ProgressTotal = (int)args.Total;
-            _statusEventArgs.StatusStyle = StatusStyle.Graphical;
+            _statusEventArgs.StatusStyle = StatusStyle.PROGRESS_BAR;
             EventManager.FireEvent(_mediaManagerUpdateLibraryStatus, _statusEventArgs, this);
         }
         private delegate DialogResult DialogInvokeHandler();

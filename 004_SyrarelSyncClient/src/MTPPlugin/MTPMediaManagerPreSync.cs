@@ -6,6 +6,7 @@ using System.Threading;
 
 using Syrarel.SyncClient.Common;
 using Syrarel.SyncClient.MTPConnector;
+using SyncService = Syrarel.SyncClient.Common.SyncService;
 
 using log4net;
 

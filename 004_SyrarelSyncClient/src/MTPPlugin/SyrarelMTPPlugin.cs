@@ -11,7 +11,6 @@ namespace Syrarel.SyncClient.MTPPlugin
 	using PortableDeviceApiLib;
 	using PortableDeviceConstants;
 	using Microsoft.Win32;
-    using Syrarel.MobileDomain;
     using System.IO.IsolatedStorage;
     using System.ComponentModel;
 
@@ -63,7 +62,7 @@ namespace Syrarel.SyncClient.MTPPlugin
         {
             //  This worker contains an event loop that will fire the FireNotify() event when a device issue is noticed.
             //
-            while (!e.Cancel)
+            while (!((BackgroundWorker)sender).CancellationPending)
             {
                 if (!_paused)
                 {                    

@@ -1,0 +1,3 @@
+using Syrarel.SyncClient.Common;
+
+[assembly: SyrarelSyncClientPlugin]
