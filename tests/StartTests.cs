@@ -19,7 +19,7 @@ namespace Syrarel.SyncClient.Tests
     {
         private const string PlayedItem = "b0397b8a-2afb-45fd-b5fb-d70a8ed161b9"; // "Markets at Dawn", News
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "starttests-" + Guid.NewGuid());
-        private readonly SyrarelServices.Server _server;
+        private SyrarelServices.Server _server;
         private readonly int _port;
 
         public StartTests()
@@ -97,7 +97,7 @@ namespace Syrarel.SyncClient.Tests
         }
 
         [Fact]
-        public void SyncFillsLibraryAndPlayerThenDropsWhatWasPlayedOnThePlayer()
+        public void SyncFillsLibraryAndPlayerThenDropsWhatWasPlayedOnThePlayerAndRestoresWhatIsSentAgain()
         {
             string first = Sync("listener@example.com");
 
@@ -125,6 +125,16 @@ namespace Syrarel.SyncClient.Tests
             Assert.True(SyncLibraryObject<SyncLibraryItem>.Load(Path.Combine(AppData, "Meta", PlayedItem + ".scm")).IsDeleted);
             Assert.DoesNotContain(PlayerObjects, o => Property(o, "WPD_OBJECT_ORIGINAL_FILE_NAME") == PlayedItem + ".mp3");
             Assert.Equal(3, PlayerObjects.Single(o => Property(o, "WPD_OBJECT_NAME") == "Syrarel - All").Descendants("ref").Count());
+
+            // a restarted service forgets what was played and sends the item again: it comes back from the trash
+            _server.Stop();
+            _server = new SyrarelServices.Server(_port, Path.Combine(_dir, "received"));
+            _server.Start();
+            string third = Sync("listener@example.com");
+
+            Assert.Contains("Markets at Dawn (restored)", third);
+            Assert.Contains("Sync finished: 4 items in the library, 0 in the trash", third);
+            Assert.Contains(PlayerObjects, o => Property(o, "WPD_OBJECT_ORIGINAL_FILE_NAME") == PlayedItem + ".mp3");
         }
 
         [Fact]

@@ -157,8 +157,8 @@ namespace Syrarel.SyncClient
                     string result;
                     if (known != null)
                     {
+                        result = library.Restore(known.ItemId) ? "restored" : "in library";
                         library.UpdateItem(known, items[i]);
-                        result = "in library";
                     }
                     else
                     {
