@@ -79,6 +79,10 @@ namespace Syrarel.SyncClient.Tests
             // the same title again gets a unique name; no extension is refused
             Assert.Equal("My Show (1).mp3", Add(_library, feedId, "News", "My: Show", ".mp3").FileName);
             Assert.Null(Add(_library, feedId, "News", "Other", ""));
+            // a download that can't be stored is not added
+            var locked = Path.Combine(_root, "locked.tmp");
+            using (new FileStream(locked, FileMode.Create, FileAccess.Write, FileShare.None))
+                Assert.Null(_library.AddItem(new PlaylistItem {FeedItemId = Guid.NewGuid(), FeedId = feedId, Title = "Locked", Genre = "News", Extension = "mp3"}, locked));
 
             var loaded = Reloaded();
             Assert.Equal(feedId, Assert.Single(loaded.Feeds).FeedId);
@@ -93,7 +97,9 @@ namespace Syrarel.SyncClient.Tests
         {
             var item = Add(_library, Guid.NewGuid(), "News", "A");
             _library.DeleteItem(item.ItemId);
+            _library.Refresh(item);
             Assert.Empty(_library.Items);
+            Assert.True(Assert.Single(_library.Trash).IsDeleted);
             Assert.True(File.Exists(Media("News", "A.mp3")));
 
             var loaded = Reloaded();
@@ -140,6 +146,11 @@ namespace Syrarel.SyncClient.Tests
             Assert.True(item.IsUpdated);
             Assert.False(File.Exists(Media("News", "A.mp3")));
             Assert.Equal("A", File.ReadAllText(Media("Sports", "A.mp3")));
+            Assert.Equal("Sports", Assert.Single(Reloaded().Items).Genre);
+            // a file that can't be moved keeps the item in its genre
+            using (new FileStream(Media("Sports", "A.mp3"), FileMode.Open, FileAccess.Read, FileShare.None))
+                _library.UpdateItem(item, new PlaylistItem {Genre = "Music"});
+            Assert.Equal("Sports", item.Genre);
             Assert.Equal("Sports", Assert.Single(Reloaded().Items).Genre);
         }
 

@@ -301,7 +301,8 @@ namespace Syrarel.SyncClient.Common
             // MapMediaPath.
             item.FileName = FileHelper.GetFileName(newFilename);
 
-            MovePhysicalFile(tempFilename, newFilename);            
+            if (!MovePhysicalFile(tempFilename, newFilename))
+                throw new IOException("Failed to store the downloaded file as " + newFilename);
         }
     }
 }

@@ -402,6 +402,7 @@ namespace Syrarel.SyncClient.Common
 				item.IsNew = true;
 				StorageProvider.SaveLibraryItem(item);
 				_trash.Remove(item);
+				_userRemoved.Remove(item);
 				_items.Add(item);
 				return true;
 			}
@@ -511,27 +512,34 @@ namespace Syrarel.SyncClient.Common
 				// The old path has to be mapped before the genre changes, since MapMediaPath
 				// depends on it.
 				var oldFileName = StorageProvider.MapMediaPath(item);
+				var oldGenre = item.Genre;
 				item.Genre = playlistItem.Genre;
 				var newFileName = StorageProvider.MapMediaPath(item);
-				StorageProvider.MovePhysicalFile(oldFileName, newFileName);
+				if (!StorageProvider.MovePhysicalFile(oldFileName, newFileName))
+				{
+					// the file stayed where it was, so the item keeps its genre
+					item.Genre = oldGenre;
+					return;
+				}
 				StorageProvider.SaveLibraryItem(item);
 				item.IsUpdated = true;
 			}
 		}
 
 		/// <summary>
-		/// Reloads the item from its meta file into the same position. The index is taken from
-		/// _items, but the lookup also searches the trash.
+		/// Reloads the item from its meta file into the same position of _items or the trash,
+		/// whichever holds it.
 		/// </summary>
 		public void Refresh(SyncLibraryItem item)
 		{
 			var existingItem = GetItem(item.ItemId);
 			if (existingItem != null)
 			{
-				var index = _items.IndexOf(existingItem);
-				_items.Remove(existingItem);
+				var list = _items.Contains(existingItem) ? _items : _trash;
+				var index = list.IndexOf(existingItem);
+				list.Remove(existingItem);
 				existingItem = _storageProvider.LoadLibraryItem(_storageProvider.MapMetaPath(existingItem));
-				_items.Insert(index, existingItem);
+				list.Insert(index, existingItem);
 			}
 			else
 			{
