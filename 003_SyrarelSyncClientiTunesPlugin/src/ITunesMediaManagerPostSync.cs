@@ -107,10 +107,12 @@ namespace Syrarel.SyncClient.iTunesPlugin
                                         _log.Info("Successfully Added Track: " + item.FileName + " to iTunes as: " + newTrack.Location);
                                     }
                                     
-                                    // Up to 5 attempts. The result lands in itemUpdated, which the
-                                    // catch below uses to decide whether to delete the
-                                    // half-configured track.
+                                    // Up to 5 attempts. The result lands in itemUpdated; on failure
+                                    // the throw takes the half-configured track to the catch below,
+                                    // which deletes it.
                                     itemUpdated = setTrackInformation(newTrack, context.SyncLibrary.GetFeed(item.FeedId), item, bookmarkTime, 5);
+                                    if (!itemUpdated)
+                                        throw new ApplicationException("Could not set the track information of " + item.FileName);
                                 }
                                 else
                                 {
@@ -319,7 +321,7 @@ namespace Syrarel.SyncClient.iTunesPlugin
                 {
                     Array.ForEach(context.SyncLibrary.Items, delegate(SyncLibraryItem item)
                                                                  {
-                                                                     if (item.Genre == channel)
+                                                                     if (item.Genre == channel && item.IsManagedByDevice("itunes"))
                                                                      {
                                                                          listItems.Add(item.ItemId);
                                                                      }
@@ -329,7 +331,8 @@ namespace Syrarel.SyncClient.iTunesPlugin
                 {
                     Array.ForEach(context.SyncLibrary.Items, delegate(SyncLibraryItem item)
                     {
-                        listItems.Add(item.ItemId);
+                        if (item.IsManagedByDevice("itunes"))
+                            listItems.Add(item.ItemId);
                     });
                 }
 
@@ -338,7 +341,9 @@ namespace Syrarel.SyncClient.iTunesPlugin
 
                 listItems.Sort(delegate(Guid x, Guid y)             
                 {
-                                   return context.ItemOrder.IndexOf(x).CompareTo(context.ItemOrder.IndexOf(y)); 
+                                   int xIndex = context.ItemOrder.IndexOf(x);
+                                   int yIndex = context.ItemOrder.IndexOf(y);
+                                   return (xIndex < 0 ? int.MaxValue : xIndex).CompareTo(yIndex < 0 ? int.MaxValue : yIndex); 
                 });
 
                 // add Tracks back to the Playlist
@@ -1369,6 +1374,9 @@ namespace Syrarel.SyncClient.iTunesPlugin
 
             if (lib != null)
             {
+                // Empty playlists are collected first and deleted after the walk, so the live
+                // playlist collection does not shift while it is enumerated.
+                List<IITUserPlaylist> emptyPlaylists = new List<IITUserPlaylist>();
                 foreach (IITPlaylist playlist in lib.Playlists)
                 {
                     if (playlist.Name.StartsWith("Syrarel - "))
@@ -1376,10 +1384,11 @@ namespace Syrarel.SyncClient.iTunesPlugin
                         if (playlist.Tracks.Count == 0)
                         {
                             IITUserPlaylist userPlaylist = playlist as IITUserPlaylist;
-                            userPlaylist.Delete();
+                            emptyPlaylists.Add(userPlaylist);
                         }
                     }
                 }
+                emptyPlaylists.ForEach(delegate(IITUserPlaylist userPlaylist) { userPlaylist.Delete(); });
             }
         }
 

@@ -62,12 +62,6 @@ namespace Syrarel.SyncClient.iTunesPlugin
 
         public void Initialize()
         {
-            // Once an app object exists, none of the steps below run, including the liveness
-            // check.
-            if (_app != null)
-            {
-                return;
-            }
             if (_app == null)
             {
                 if (_log.IsInfoEnabled)
@@ -102,10 +96,9 @@ namespace Syrarel.SyncClient.iTunesPlugin
                 {
                     _log.Info("iTunes COM Interface Went Away.  Creating a new one.");
                 }
-                if (isFirstTime)
-                {
-                    CreateAppInstance();
-                }
+                // the playlists went away with the old interface
+                _syrarelManagedPlaylists = null;
+                CreateAppInstance();
             }
 
             if (_log.IsInfoEnabled)
@@ -741,7 +734,7 @@ namespace Syrarel.SyncClient.iTunesPlugin
 
         public bool CheckVersion(int major, int minor)
         {
-            return _app.CheckVersion(1, 8);
+            return _app.CheckVersion(major, minor);
         }
 
         public void MinimizeITunes()
