@@ -288,7 +288,7 @@ namespace Syrarel.SyncClient.iTunesPlugin
                     XmlNode valueNode = node.NextSibling;
                     if (valueNode.Name == "string")
                     {
-                        string iTunesMusicFolder = HttpUtility.UrlDecode(valueNode.InnerText.Replace("file://localhost/", ""));
+                        string iTunesMusicFolder = Uri.UnescapeDataString(valueNode.InnerText.Replace("file://localhost/", ""));
                         if (_log.IsInfoEnabled)
                         {
                             _log.Info("iTunes 'Music Folder' path found: " + iTunesMusicFolder);
