@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using PortableDeviceApiLib;
 using PortableDeviceConstants;
@@ -43,7 +44,7 @@ namespace Syrarel.SyncClient.Tests
             Directory.Delete(_root, true);
         }
 
-        private SyncLibraryItem AddItem(string genre, int size)
+        private SyncLibraryItem AddItem(string genre, int size, string extension = "mp3")
         {
             var feedId = Guid.NewGuid();
             _library.AddFeed(new PlaylistFeed {Id = feedId, Title = "Feed " + genre});
@@ -53,7 +54,7 @@ namespace Syrarel.SyncClient.Tests
             return _library.AddItem(new PlaylistItem
                                     {
                                         Id = id, FeedItemId = id, FeedId = feedId, SubscriptionId = Guid.NewGuid(),
-                                        Title = "Show " + genre, Genre = genre, Url = "http://127.0.0.1/" + id, Extension = "mp3"
+                                        Title = "Show " + genre, Genre = genre, Url = "http://127.0.0.1/" + id, Extension = extension
                                     }, temp);
         }
 
@@ -143,6 +144,16 @@ namespace Syrarel.SyncClient.Tests
             var onPlayer = new MemoryStream();
             device.CopyFileFromDeviceToStream(onPlayer, objectID);
             Assert.Equal(File.ReadAllBytes(_library.StorageProvider.MapMediaPath(item)), onPlayer.ToArray());
+
+            // an m4a file goes on as audio
+            var audio = _connector.CopyFile(device, _library, AddItem("Books", 10, "m4a"), media, delegate { });
+            Guid contentType;
+            device.GetPropertiesForObject(audio).GetGuidValue(ref PortableDevicePKeys.WPD_OBJECT_CONTENT_TYPE, out contentType);
+            Assert.Equal(PortableDeviceGuids.WPD_CONTENT_TYPE_AUDIO, contentType);
+            // tags that can't be written are not reported as written
+            var tags = device.GetPropertiesForObject(audio);
+            device.DeleteObject(audio);
+            Assert.Throws<COMException>(() => device.SetPropertiesForObject(audio, tags));
         }
 
         [Fact]

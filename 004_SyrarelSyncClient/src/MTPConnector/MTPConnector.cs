@@ -311,7 +311,9 @@ namespace Syrarel.SyncClient.MTPConnector
 
             //Get a strongly typed interface reference to the IPortableDeviceDataStream interface
             IPortableDeviceDataStream wpdStream = (IPortableDeviceDataStream)ob;
-            
+            // The typed object holds its own reference, so both raw pointers are released.
+            Marshal.Release(pIP);
+            Marshal.Release(pIStream);
 
             return wpdStream;
         }

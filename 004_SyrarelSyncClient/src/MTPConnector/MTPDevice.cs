@@ -394,8 +394,8 @@ namespace Syrarel.SyncClient.MTPConnector
                 catch (COMException exception)
                 {
                     // Only this one COM error code is retried: up to three more attempts, one
-                    // second apart, so at most about three seconds of waiting. After that the
-                    // exception is rethrown.
+                    // second apart, so at most about three seconds of waiting. After that, or for
+                    // any other COM error, the exception is rethrown.
                     if (exception.ErrorCode == -2147024726)
                     {
                         if (tryCount < MaxNumberOfRetries)
@@ -407,9 +407,9 @@ namespace Syrarel.SyncClient.MTPConnector
                         else
                             throw;
                     }
+                    throw;
                 }
-                // Any other COMException also ends up here. The loop exits with results still
-                // null, since no successful SetValues call has assigned it.
+                // Only a successful SetValues call ends up here.
                 break;
             }
 			return results;
@@ -540,10 +540,16 @@ namespace Syrarel.SyncClient.MTPConnector
 				// Eight bytes are allocated, but only the first four are read back as the byte
 				// count. The block is allocated and freed on every pass.
 				IntPtr bytesReadBuffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(sizeof(long));
-				sourceStream.Read(fileBits, (int)optimalTransferSizeBytes, bytesReadBuffer);
-				bytesRead = System.Runtime.InteropServices.Marshal.ReadInt32(bytesReadBuffer);
-				targetStream.Write(fileBits, 0, bytesRead);
-				System.Runtime.InteropServices.Marshal.FreeHGlobal(bytesReadBuffer);
+				try
+				{
+					sourceStream.Read(fileBits, (int)optimalTransferSizeBytes, bytesReadBuffer);
+					bytesRead = System.Runtime.InteropServices.Marshal.ReadInt32(bytesReadBuffer);
+					targetStream.Write(fileBits, 0, bytesRead);
+				}
+				finally
+				{
+					System.Runtime.InteropServices.Marshal.FreeHGlobal(bytesReadBuffer);
+				}
 			} while (bytesRead > 0);
 		    sourceStream.Commit(0);
 		}

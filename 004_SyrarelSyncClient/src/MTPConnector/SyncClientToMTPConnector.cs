@@ -157,11 +157,11 @@ namespace Syrarel.SyncClient.MTPConnector
                     break;
                 case ".m4a":
                     mtpFormatType = PortableDeviceConstants.PortableDeviceGuids.WPD_OBJECT_FORMAT_MP4;
-                    mtpContentType = PortableDeviceConstants.PortableDeviceGuids.WPD_CONTENT_TYPE_VIDEO;
+                    mtpContentType = PortableDeviceConstants.PortableDeviceGuids.WPD_CONTENT_TYPE_AUDIO;
                     break;
                 case ".m4b":
                     mtpFormatType = PortableDeviceConstants.PortableDeviceGuids.WPD_OBJECT_FORMAT_MP4;
-                    mtpContentType = PortableDeviceConstants.PortableDeviceGuids.WPD_CONTENT_TYPE_VIDEO;
+                    mtpContentType = PortableDeviceConstants.PortableDeviceGuids.WPD_CONTENT_TYPE_AUDIO;
                     break;
                 case ".m4v":
                     mtpFormatType = PortableDeviceConstants.PortableDeviceGuids.WPD_OBJECT_FORMAT_MP4;
@@ -272,9 +272,10 @@ namespace Syrarel.SyncClient.MTPConnector
                     {
                         PlaylistItem playlistItem = null;
 
-                        // new Guid throws FormatException for a key that is not a GUID, such as a
-                        // file not named by CopyFile. The outer catch then ends the whole loop.
-                        SyncLibraryItem experiencedLibraryItem = library.GetItem(new Guid(localItemId));
+                        // A key that is not a GUID, such as a file not named by CopyFile, finds no
+                        // item.
+                        Guid itemId;
+                        SyncLibraryItem experiencedLibraryItem = Guid.TryParse(localItemId, out itemId) ? library.GetItem(itemId) : null;
 
                         // Items no longer in the library are skipped.
                         if (experiencedLibraryItem != null)

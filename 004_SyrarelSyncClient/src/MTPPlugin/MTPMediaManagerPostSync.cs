@@ -179,7 +179,7 @@ namespace Syrarel.SyncClient.MTPPlugin
             //maintain an "All" List of tracks
             var allTracksList = new List<string>();
             // "All" is registered first. A genre literally named "All" therefore shares this list,
-            // and its tracks land in it twice.
+            // and its tracks are added to it once.
             playlists.Add("All", allTracksList);
             foreach (string id in sortedsyrarelManagedFiles.Keys)
             {
@@ -189,7 +189,8 @@ namespace Syrarel.SyncClient.MTPPlugin
                     playlists.Add(item.Genre, new List<string>());
                 }
                 List<string> playlist = playlists[item.Genre];
-                playlist.Add(sortedsyrarelManagedFiles[id]);
+                if (playlist != allTracksList)
+                    playlist.Add(sortedsyrarelManagedFiles[id]);
                 allTracksList.Add(sortedsyrarelManagedFiles[id]);
             }
             // remove any old playlists
