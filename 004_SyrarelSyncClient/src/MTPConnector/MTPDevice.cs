@@ -404,8 +404,6 @@ namespace Syrarel.SyncClient.MTPConnector
                             System.Threading.Thread.Sleep(WaitPeriod);
                             continue;
                         }
-                        else
-                            throw;
                     }
                     throw;
                 }
