@@ -383,8 +383,7 @@ namespace Syrarel.SyncClient.Common
 			var itemIds = new List<Guid>();
 			foreach (var item in _items)
 				itemIds.Add(item.ItemId);
-			var hashBytes = HashUtils.MD5Hash(itemIds);
-			return hashBytes;
+			return HashUtils.MD5Hash(itemIds);
 		}
 
 		/// <summary>

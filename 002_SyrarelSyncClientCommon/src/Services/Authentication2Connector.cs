@@ -103,7 +103,7 @@ namespace Syrarel.SyncClient.Common.Services
             }
             catch (WebException e)
             {
-                _log.Error("IsAuthenticated error, forcint to reauthenticate", e);
+                _log.Error("IsAuthenticated error, forcing to reauthenticate", e);
                 return false;
             }
         }
