@@ -43,7 +43,7 @@ namespace Syrarel.SyncClient.iTunesPlugin
 
                             // Fields missing from an entry stay at -1 or the empty string.
                             int trackID = -1;
-                            string persistantID = "";
+                            string persistentID = "";
                             string location = "";
                             foreach (var pair in new ITunesDictionaryEnumerator(reader))
                             {
@@ -55,14 +55,14 @@ namespace Syrarel.SyncClient.iTunesPlugin
                                         trackID = Convert.ToInt32(pair.Value);
                                         break;
                                     case "Persistent ID":
-                                        persistantID = pair.Value;
+                                        persistentID = pair.Value;
                                         break;
                                     case "Location":
                                         location = pair.Value;
                                         break;
                                 }
                             }
-                            records.Add(new ITunesTrackRecord(trackID, persistantID, location));
+                            records.Add(new ITunesTrackRecord(trackID, persistentID, location));
                         }
                         else
                         {

@@ -34,15 +34,13 @@ namespace Syrarel.SyncClient.iTunesPlugin
             // run.
             _changedPlaylists.Clear();
 
-            var items = ManagePlaylist(context);
-
-            return items;
+            return ManagePlaylist(context);
         }
 
         private IList<SyncLibraryItem> ManagePlaylist(SyncContext context)
         {
             FireManagerUpdateEvent();
-            List<IITTrack> dbTrackIDsToRelease = new List<IITTrack>();
+            List<IITTrack> tracksToRelease = new List<IITTrack>();
             List<SyncLibraryItem> itemsToUpdate = GetItemsToUpdate(context);
 
             try
@@ -144,7 +142,7 @@ namespace Syrarel.SyncClient.iTunesPlugin
 
                         if (newTrack != null)
                         {
-                            dbTrackIDsToRelease.Add(newTrack);
+                            tracksToRelease.Add(newTrack);
 
                             // add the new track to the genre and Syrarel - All playlists
                             IITUserPlaylist genrePlaylist = GetOrCreatePlaylists(item.Genre);
@@ -240,7 +238,7 @@ namespace Syrarel.SyncClient.iTunesPlugin
                 {
                     // Reorders all changed playlists
 
-                    if(iTunesPluginConfigManager.Instance.Config.OrderPlaylist == true && _changedPlaylists.Count > 0 )
+                    if(iTunesPluginConfigManager.Instance.Config.OrderPlaylist && _changedPlaylists.Count > 0 )
                     {
                         ReorderPlaylists(context);
                     }
@@ -356,7 +354,7 @@ namespace Syrarel.SyncClient.iTunesPlugin
                         IITTrack track = itemDictionary[guid];
 
                         if(track != null)
-                            AddTrackToPlaylist(track as IITFileOrCDTrack, playlist as IITUserPlaylist);
+                            AddTrackToPlaylist(track as IITFileOrCDTrack, playlist);
                     }
                 }
             }
@@ -369,8 +367,8 @@ namespace Syrarel.SyncClient.iTunesPlugin
             newTrack.Enabled = true;
             // AddTrack takes the track as a by-ref object argument, so it is boxed into a local
             // first.
-            object nullTrack = newTrack; 
-            playlist.AddTrack(ref nullTrack);
+            object trackObject = newTrack;
+            playlist.AddTrack(ref trackObject);
         }
  
         private void FireManagerUpdateEvent()
@@ -584,7 +582,7 @@ namespace Syrarel.SyncClient.iTunesPlugin
                 {
                     // remove it from the playlist
 
-                    if (TrackNeesToBeDeleted(context, playlist, track, playlistGenre))
+                    if (TrackNeedsToBeDeleted(context, playlist, track, playlistGenre))
                     {
                         itemsToRemove.Add(track);
                     }
@@ -705,7 +703,7 @@ namespace Syrarel.SyncClient.iTunesPlugin
         /// iTunes, or belongs to another genre (the All playlist accepts any genre). The genre
         /// comparison is case-sensitive. On error the track is kept.
         /// </summary>
-        private bool TrackNeesToBeDeleted(SyncContext context, IITUserPlaylist playlist, IITFileOrCDTrack track, string playlistGenre)
+        private bool TrackNeedsToBeDeleted(SyncContext context, IITUserPlaylist playlist, IITFileOrCDTrack track, string playlistGenre)
         {
             try
             {
@@ -964,11 +962,11 @@ namespace Syrarel.SyncClient.iTunesPlugin
         /// A COMException becomes a plain "iTunes is not running" exception when the process is
         /// gone; otherwise it is rethrown.
         /// </summary>
-        private IITTrack GetLibraryTrackReference(int TrackDatabaseID)
+        private IITTrack GetLibraryTrackReference(int trackDatabaseID)
         {
             try
             {
-                return iTunesAppManager.Instance.GetTrackByDatabaseID(TrackDatabaseID);
+                return iTunesAppManager.Instance.GetTrackByDatabaseID(trackDatabaseID);
             }
             catch (COMException ex)
             {
@@ -1097,9 +1095,9 @@ namespace Syrarel.SyncClient.iTunesPlugin
                 if (playlist == null)
                 {
                     // CreatePlaylistInSource takes the source as a by-ref object.
-                    object nullObject = lib;
+                    object sourceObject = lib;
 
-                    playlist = iTunesAppManager.Instance.CreatePlaylistInSource(playlistName, ref nullObject);
+                    playlist = iTunesAppManager.Instance.CreatePlaylistInSource(playlistName, ref sourceObject);
                 }
             }
 
@@ -1410,18 +1408,18 @@ namespace Syrarel.SyncClient.iTunesPlugin
         /// </summary>
         private bool TrackListContains(IITTrackCollection tracks, IITFileOrCDTrack trackToFind)
         {
-            IITTrack[] tracksArrayc = new IITTrack[tracks.Count]; 
+            IITTrack[] tracksArray = new IITTrack[tracks.Count]; 
 
             {
                 IEnumerator enumerator = tracks.GetEnumerator();
 
-                for (int i = 0; i < tracksArrayc.Length; i++)
+                for (int i = 0; i < tracksArray.Length; i++)
                 {
                     enumerator.MoveNext();
-                    tracksArrayc[i] = (IITTrack) enumerator.Current;
+                    tracksArray[i] = (IITTrack) enumerator.Current;
                 }
             }
-            IITFileOrCDTrack track = GetTrackFromTrackList(tracksArrayc, trackToFind);
+            IITFileOrCDTrack track = GetTrackFromTrackList(tracksArray, trackToFind);
 
             if (track != null)
             {

@@ -149,11 +149,8 @@ namespace Syrarel.SyncClient.iTunesPlugin
         {
             if (_app != null)
             {
-                IITSource source;
-                foreach (IITSource libSourceGlob in _app.Sources)
+                foreach (IITSource source in _app.Sources)
                 {
-                    source = libSourceGlob;
-
                     IITIPodSource ipod = source as IITIPodSource;
                     if (ipod != null)
                     {

@@ -59,8 +59,7 @@ namespace Syrarel.SyncClient.iTunesPlugin
 
         public static string GetConfigFilePath()
         {
-            var configPath = Path.Combine(ServiceLocator.GetStorageProvider().ApplicationDataPath, "iTunesPlugin.config");
-            return configPath;
+            return Path.Combine(ServiceLocator.GetStorageProvider().ApplicationDataPath, "iTunesPlugin.config");
         } 
 
         private string _configPath = GetConfigFilePath();
