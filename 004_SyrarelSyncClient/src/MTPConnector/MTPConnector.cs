@@ -76,28 +76,28 @@ namespace Syrarel.SyncClient.MTPConnector
                 // dictionary.
                 if (!_devices.ContainsKey(device))
                 {
-                    uint FriendlyNameLen = 0;
+                    uint friendlyNameLength = 0;
                     ushort[] name;
-                    uint ManufacturerLen = 0;
-                    ushort[] man;
-                    uint DescriptionLen = 0;
-                    ushort[] desc;
+                    uint manufacturerLength = 0;
+                    ushort[] manufacturer;
+                    uint descriptionLength = 0;
+                    ushort[] description;
 
                     // Each name is read with two calls: the first passes null to get the length in
                     // UTF-16 units, and the second fills a buffer of that length.
-                    devmgr.GetDeviceFriendlyName(device, null, ref FriendlyNameLen);
-                    name = new ushort[FriendlyNameLen];
-                    devmgr.GetDeviceFriendlyName(device, name, ref FriendlyNameLen);
+                    devmgr.GetDeviceFriendlyName(device, null, ref friendlyNameLength);
+                    name = new ushort[friendlyNameLength];
+                    devmgr.GetDeviceFriendlyName(device, name, ref friendlyNameLength);
 
-                    devmgr.GetDeviceManufacturer(device, null, ref ManufacturerLen);
-                    man = new ushort[ManufacturerLen];
-                    devmgr.GetDeviceManufacturer(device, man, ref ManufacturerLen);
+                    devmgr.GetDeviceManufacturer(device, null, ref manufacturerLength);
+                    manufacturer = new ushort[manufacturerLength];
+                    devmgr.GetDeviceManufacturer(device, manufacturer, ref manufacturerLength);
 
-                    devmgr.GetDeviceDescription(device, null, ref DescriptionLen);
-                    desc = new ushort[DescriptionLen];
-                    devmgr.GetDeviceDescription(device, desc, ref DescriptionLen);
+                    devmgr.GetDeviceDescription(device, null, ref descriptionLength);
+                    description = new ushort[descriptionLength];
+                    devmgr.GetDeviceDescription(device, description, ref descriptionLength);
 
-                    MTPDevice dev = new MTPDevice(device, ArrayOfUInt16ToString(name), ArrayOfUInt16ToString(man), ArrayOfUInt16ToString(desc));
+                    MTPDevice dev = new MTPDevice(device, ArrayOfUInt16ToString(name), ArrayOfUInt16ToString(manufacturer), ArrayOfUInt16ToString(description));
                     _devices.Add(device, dev);
 
                     DebugWriteDeviceInfo(dev);
@@ -147,8 +147,7 @@ namespace Syrarel.SyncClient.MTPConnector
         /// </summary>
         public List<string> GetPlaylists(MTPDevice device, string parentID)
         {
-            List<string> playlists = device.GetChildObjects(parentID);
-            return playlists;
+            return device.GetChildObjects(parentID);
         }
 
         /// <summary>
@@ -235,50 +234,50 @@ namespace Syrarel.SyncClient.MTPConnector
             for (uint i = 0; i < count; i++)
             {
                 // The struct is initialised because GetAt takes it by ref.
-                PortableDeviceApiLib.tag_inner_PROPVARIANT pv2 = new PortableDeviceApiLib.tag_inner_PROPVARIANT();
+                PortableDeviceApiLib.tag_inner_PROPVARIANT wpdCategory = new PortableDeviceApiLib.tag_inner_PROPVARIANT();
 
-                functionalCategories.GetAt(i, ref pv2);
-                PropVariant pv = PropVariant.FromWPDPropVariant(pv2);
+                functionalCategories.GetAt(i, ref wpdCategory);
+                PropVariant category = PropVariant.FromWPDPropVariant(wpdCategory);
 
-                Guid gg = pv.ToGuid();
+                Guid categoryGuid = category.ToGuid();
 
                 //Get Content Types accessible within this functional category
                 IPortableDevicePropVariantCollection pContentTypes;
-                deviceCapabilities.GetSupportedContentTypes(ref gg, out pContentTypes);
+                deviceCapabilities.GetSupportedContentTypes(ref categoryGuid, out pContentTypes);
 
-                uint ccount = 0;
-                pContentTypes.GetCount(ref ccount);
+                uint contentTypeCount = 0;
+                pContentTypes.GetCount(ref contentTypeCount);
 
-                for (uint jj = 0; jj < ccount; jj++)
+                for (uint j = 0; j < contentTypeCount; j++)
                 {
-                    PortableDeviceApiLib.tag_inner_PROPVARIANT mmm2 =
+                    PortableDeviceApiLib.tag_inner_PROPVARIANT wpdContentType =
                         new PortableDeviceApiLib.tag_inner_PROPVARIANT();
 
                     //Get each Content Type
-                    pContentTypes.GetAt(jj, ref mmm2);
+                    pContentTypes.GetAt(j, ref wpdContentType);
 
-                    PropVariant mmm3 = PropVariant.FromWPDPropVariant(mmm2);
+                    PropVariant contentType = PropVariant.FromWPDPropVariant(wpdContentType);
 
-                    Guid hh2 = mmm3.ToGuid();
+                    Guid contentTypeGuid = contentType.ToGuid();
 
                     IPortableDevicePropVariantCollection pFormats;
 
                     //Get Formats of the gives content type
-                    deviceCapabilities.GetSupportedFormats(ref hh2, out pFormats);
+                    deviceCapabilities.GetSupportedFormats(ref contentTypeGuid, out pFormats);
 
-                    uint wca = 0;
-                    pFormats.GetCount(ref wca);
+                    uint formatCount = 0;
+                    pFormats.GetCount(ref formatCount);
 
-                    for (uint iii = 0; iii < wca; iii++)
+                    for (uint k = 0; k < formatCount; k++)
                     {
-                        PortableDeviceApiLib.tag_inner_PROPVARIANT mmm =
+                        PortableDeviceApiLib.tag_inner_PROPVARIANT wpdFormat =
                             new PortableDeviceApiLib.tag_inner_PROPVARIANT();
                         //Get each of the formats
-                        pFormats.GetAt(iii, ref mmm);
+                        pFormats.GetAt(k, ref wpdFormat);
 
-                        PropVariant aaa = PropVariant.FromWPDPropVariant(mmm);
+                        PropVariant format = PropVariant.FromWPDPropVariant(wpdFormat);
 
-                        aaa.ToGuid();
+                        format.ToGuid();
                     }
                 }
             }
@@ -290,7 +289,7 @@ namespace Syrarel.SyncClient.MTPConnector
         /// </summary>
         public static IPortableDeviceDataStream GetIPortableDeviceDataStream(PortableDeviceApiLib.IStream stream)
         {
-            IntPtr pIP;
+            IntPtr pDataStream;
 
             //{88E04DB3-1012-4D64-9996-F703A950D3F4} is IID_IPortableDeviceDataStream -
             //IPortableDeviceDataStream is one way we can send data (e.g, a song file, or image file, 
@@ -302,17 +301,14 @@ namespace Syrarel.SyncClient.MTPConnector
             // an interface that matches IID_IPortableDeviceDataStream (as far as I can tell that seems to be the
             // marshalling speak for "cast this as"
             IntPtr pIStream = Marshal.GetComInterfaceForObject(stream, typeof(PortableDeviceApiLib.IStream));
-            // On success pIP holds an interface pointer to the same COM object that pIStream
+            // On success pDataStream holds an interface pointer to the same COM object that pIStream
             // refers to.
-            Marshal.QueryInterface(pIStream, ref IID_IPortableDeviceDataStream, out pIP);
+            Marshal.QueryInterface(pIStream, ref IID_IPortableDeviceDataStream, out pDataStream);
 
-            //Cast the pointer pIP (returned from QueryInterface) as a IPortableDeviceDataStream interface
-            Object ob = Marshal.GetTypedObjectForIUnknown(pIP, typeof(IPortableDeviceDataStream));
-
-            //Get a strongly typed interface reference to the IPortableDeviceDataStream interface
-            IPortableDeviceDataStream wpdStream = (IPortableDeviceDataStream)ob;
+            //Cast the pointer pDataStream (returned from QueryInterface) as a IPortableDeviceDataStream interface
+            IPortableDeviceDataStream wpdStream = (IPortableDeviceDataStream)Marshal.GetTypedObjectForIUnknown(pDataStream, typeof(IPortableDeviceDataStream));
             // The typed object holds its own reference, so both raw pointers are released.
-            Marshal.Release(pIP);
+            Marshal.Release(pDataStream);
             Marshal.Release(pIStream);
 
             return wpdStream;
@@ -337,9 +333,9 @@ namespace Syrarel.SyncClient.MTPConnector
             fileDeviceValues.SetGuidValue(ref PortableDevicePKeys.WPD_OBJECT_CONTENT_TYPE, ref PortableDeviceGuids.WPD_CONTENT_TYPE_PLAYLIST);
 
             //Count the values in fileDeviceValues
-            uint nrBytes = 0;
-            // nrBytes receives the number of properties set, four here, not a byte count.
-            fileDeviceValues.GetCount(ref nrBytes);
+            uint valueCount = 0;
+            // valueCount receives the number of properties set, four here.
+            fileDeviceValues.GetCount(ref valueCount);
 
             //Get IPortableDeviceContent interface from the device we're sending it to
             IPortableDeviceContent content;
@@ -354,14 +350,14 @@ namespace Syrarel.SyncClient.MTPConnector
 
         public static string ArrayOfUInt16ToString(ushort[] theArray)
         {
-            var desc = "";
+            var text = "";
             for (int n = 0; n < theArray.Length; n++)
             {
                 // Every zero element is skipped, not only the terminator the length query
                 // includes. For example {0x41, 0x42, 0} gives "AB", and an empty array gives "".
-                if (theArray[n] != 0) desc += (char)theArray[n];
+                if (theArray[n] != 0) text += (char)theArray[n];
             }
-            return desc;
+            return text;
         }
 
         /// <summary>
@@ -421,21 +417,17 @@ namespace Syrarel.SyncClient.MTPConnector
             System.Runtime.InteropServices.ComTypes.IStream tempDestinationStream = (System.Runtime.InteropServices.ComTypes.IStream) destinationStream;
 
             //Initialize a bunch of counting variables to we can trace stream copy progress
-            int cb = 0;
             int numBytesRead = 0;
             int totalNumBytesWritten = 0;
 
             do
             {
                 numBytesRead = sourceStream.Read(data, 0, (int)optimalBufferSize);
-                // cb and totalNumBytesWritten always hold the same running sum of bytes read.
-                cb += numBytesRead;
 
                 //write the bytes to the stream
                 tempDestinationStream.Write(data, numBytesRead, new IntPtr(0)); //pcbWritten - needs better documentation
 
-                int NumBytesWritten = numBytesRead;
-                totalNumBytesWritten += NumBytesWritten;
+                totalNumBytesWritten += numBytesRead;
 
             }
             while (numBytesRead > 0);

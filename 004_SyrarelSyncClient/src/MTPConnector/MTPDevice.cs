@@ -205,13 +205,13 @@ namespace Syrarel.SyncClient.MTPConnector
 		{
 			this._device = new PortableDeviceApiLib.PortableDevice();
 			// The client identifies itself to the device as version 1.0.0.
-			IPortableDeviceValues ClientInformation = (IPortableDeviceValues)new PortableDeviceTypesLib.PortableDeviceValues();
+			IPortableDeviceValues clientInformation = (IPortableDeviceValues)new PortableDeviceTypesLib.PortableDeviceValues();
 			/// Clients should always identify themselves even though the parameters are optional
-			ClientInformation.SetStringValue(ref PortableDevicePKeys.WPD_CLIENT_NAME, "Syrarel Sync Client MTP Plugin");
-			ClientInformation.SetUnsignedIntegerValue(ref PortableDevicePKeys.WPD_CLIENT_MAJOR_VERSION, 1);
-			ClientInformation.SetUnsignedIntegerValue(ref PortableDevicePKeys.WPD_CLIENT_MINOR_VERSION, 0);
-			ClientInformation.SetUnsignedIntegerValue(ref PortableDevicePKeys.WPD_CLIENT_REVISION, 0);
-			this._device.Open(this._deviceID, ClientInformation);
+			clientInformation.SetStringValue(ref PortableDevicePKeys.WPD_CLIENT_NAME, "Syrarel Sync Client MTP Plugin");
+			clientInformation.SetUnsignedIntegerValue(ref PortableDevicePKeys.WPD_CLIENT_MAJOR_VERSION, 1);
+			clientInformation.SetUnsignedIntegerValue(ref PortableDevicePKeys.WPD_CLIENT_MINOR_VERSION, 0);
+			clientInformation.SetUnsignedIntegerValue(ref PortableDevicePKeys.WPD_CLIENT_REVISION, 0);
+			this._device.Open(this._deviceID, clientInformation);
 		}
 
 		public void Dispose()
@@ -356,10 +356,10 @@ namespace Syrarel.SyncClient.MTPConnector
         {
             IPortableDeviceValues values = this.GetPropertiesForObject(objectID);
             IPortableDevicePropVariantCollection references = (IPortableDevicePropVariantCollection)new PortableDevicePropVariantCollection();
-            for (int dexRef = 0; dexRef < referenceObjectIDs.Count; dexRef++)
+            for (int i = 0; i < referenceObjectIDs.Count; i++)
             {
                 tag_inner_PROPVARIANT referenceProperty;
-                PropVariant.StringToWPDPropVariant(referenceObjectIDs[dexRef], out referenceProperty);
+                PropVariant.StringToWPDPropVariant(referenceObjectIDs[i], out referenceProperty);
                 references.Add(ref referenceProperty);
             }
             // This replaces the whole reference list with the given IDs, in the same order. An
@@ -460,7 +460,7 @@ namespace Syrarel.SyncClient.MTPConnector
 				// This costs one device property query per child.
 				this._deviceProperties.GetValues(childObjectID, keyCollection, out propertyMap);
 				Guid objectContentType;
-				propertyMap.GetGuidValue(ref PortableDevicePKeys.WPD_OBJECT_CONTENT_TYPE, out objectContentType); ;
+				propertyMap.GetGuidValue(ref PortableDevicePKeys.WPD_OBJECT_CONTENT_TYPE, out objectContentType);
 				Guid objectFormat;
 				propertyMap.GetGuidValue(ref PortableDevicePKeys.WPD_OBJECT_FORMAT, out objectFormat);
 				string objectName;

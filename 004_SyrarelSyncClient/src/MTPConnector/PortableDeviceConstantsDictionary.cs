@@ -18,18 +18,18 @@ namespace Syrarel.SyncClient.MTPConnector
             PortableDeviceGuidsDictionary = new Dictionary<Guid, string>();
             PortableDevicePKeyDictionary = new Dictionary<string, string>();
 
-            Type type = typeof(PortableDeviceConstants.PortableDeviceGuids);
-            FieldInfo[] fields = type.GetFields();
-            foreach (FieldInfo fieldInfo in fields)
+            Type guidsType = typeof(PortableDeviceConstants.PortableDeviceGuids);
+            FieldInfo[] guidFields = guidsType.GetFields();
+            foreach (FieldInfo fieldInfo in guidFields)
             {
                 // Add throws on a duplicate value. Two constants with equal GUIDs would make the
                 // type initializer fail and the class unusable.
                 PortableDeviceGuidsDictionary.Add((Guid)fieldInfo.GetValue(null), fieldInfo.Name);
             }
 
-            Type type2 = typeof(PortableDeviceConstants.PortableDevicePKeys);
-            FieldInfo[] fields2 = type2.GetFields();
-            foreach (FieldInfo fieldInfo in fields2)
+            Type pkeysType = typeof(PortableDeviceConstants.PortableDevicePKeys);
+            FieldInfo[] pkeyFields = pkeysType.GetFields();
+            foreach (FieldInfo fieldInfo in pkeyFields)
             {
                 _tagpropertykey key = (_tagpropertykey)fieldInfo.GetValue(null);
                 // The key is the fmtid GUID text followed by the pid digits, e.g. pid 4 is

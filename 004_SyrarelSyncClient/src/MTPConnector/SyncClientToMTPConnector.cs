@@ -95,13 +95,13 @@ namespace Syrarel.SyncClient.MTPConnector
         public string CreateOrGetSyrarelPlaylistFolder(MTPDevice device, string syrarelFolderID)
         {
             // Same find-or-create rule, applied to the Playlists folder under the Syrarel folder.
-            string mediaFolderObjectID = device.GetFolder(syrarelFolderID, "Playlists");
-            if (mediaFolderObjectID == "")
+            string playlistFolderObjectID = device.GetFolder(syrarelFolderID, "Playlists");
+            if (playlistFolderObjectID == "")
             {
-                mediaFolderObjectID = device.CreateFolder(syrarelFolderID, "Playlists");
+                playlistFolderObjectID = device.CreateFolder(syrarelFolderID, "Playlists");
             }
 
-            return mediaFolderObjectID;
+            return playlistFolderObjectID;
         }
 
         /// <summary>

@@ -45,11 +45,11 @@ namespace Syrarel.SyncClient.MTPPlugin
 
         private IList<SyncLibraryItem> ManagePlaylist(SyncContext context)
         {
-            var mtpNotifier = MTPDeviceManager.Instance;
+            var deviceManager = MTPDeviceManager.Instance;
 
             var syncClientToMTPConnector = new SyncClientToMTPConnector();
             var affectedItems = new List<SyncLibraryItem>();
-            foreach (MTPDevice device in mtpNotifier.MtpConnector.Devices.Values)
+            foreach (MTPDevice device in deviceManager.MtpConnector.Devices.Values)
             {
                 if (DeviceFilter.Check(device))
                 {
@@ -172,16 +172,16 @@ namespace Syrarel.SyncClient.MTPPlugin
 
             // Re-read after adding and deleting so the playlists list what is actually on the
             // player now.
-            var allsyrarelManagedFiles = syncClientToMTPConnector.GetSyrarelManagedMediaFiles(device, syrarelMediaFolderObject);
+            var allSyrarelManagedFiles = syncClientToMTPConnector.GetSyrarelManagedMediaFiles(device, syrarelMediaFolderObject);
             // Orders tracks by context.ItemOrder, so every playlist follows the library order.
-            var sortedsyrarelManagedFiles = new SortedDictionary<string, string>(allsyrarelManagedFiles, new CustomComparer(context.ItemOrder));
+            var sortedSyrarelManagedFiles = new SortedDictionary<string, string>(allSyrarelManagedFiles, new CustomComparer(context.ItemOrder));
             var playlists = new Dictionary<string, List<string>>();
             //maintain an "All" List of tracks
             var allTracksList = new List<string>();
             // "All" is registered first. A genre literally named "All" therefore shares this list,
             // and its tracks are added to it once.
             playlists.Add("All", allTracksList);
-            foreach (string id in sortedsyrarelManagedFiles.Keys)
+            foreach (string id in sortedSyrarelManagedFiles.Keys)
             {
                 SyncLibraryItem item = context.SyncLibrary.GetItem(new Guid(id));
                 if (!playlists.ContainsKey(item.Genre))
@@ -190,8 +190,8 @@ namespace Syrarel.SyncClient.MTPPlugin
                 }
                 List<string> playlist = playlists[item.Genre];
                 if (playlist != allTracksList)
-                    playlist.Add(sortedsyrarelManagedFiles[id]);
-                allTracksList.Add(sortedsyrarelManagedFiles[id]);
+                    playlist.Add(sortedSyrarelManagedFiles[id]);
+                allTracksList.Add(sortedSyrarelManagedFiles[id]);
             }
             // remove any old playlists
             List<string> mtpPlaylists = MTPDeviceManager.Instance.MtpConnector.GetPlaylists(device, syrarelPlaylistFolderObject);
@@ -264,11 +264,11 @@ namespace Syrarel.SyncClient.MTPPlugin
             }
         }
 
-        private void CopyStatusHandler(object sender, EventArgs ea)
+        private void CopyStatusHandler(object sender, EventArgs e)
         {
             // Only MTPCopyStatusEventArgs is expected. Any other type leaves args null, and the
             // lines below throw.
-            var args = ea as Mobile.MTPFileManager.MTPCopyStatusEventArgs;
+            var args = e as Mobile.MTPFileManager.MTPCopyStatusEventArgs;
             // Two-line status, for example "Updating Player\r\nSong Title".
             _statusEventArgs.Status = _sessionDeviceName + _sessionTitle;
             _statusEventArgs.ItemCount = _sessionCurrentPos;
@@ -283,11 +283,11 @@ namespace Syrarel.SyncClient.MTPPlugin
         {
             if (MTPPluginConfigManager.Instance.Config.FirstSync)
             {
-                var form1 = new FirstSyncComplete();
-                if (form1.InvokeRequired) {
-                    form1.Invoke(new DialogInvokeHandler(form1.ShowDialog));
+                var dialog = new FirstSyncComplete();
+                if (dialog.InvokeRequired) {
+                    dialog.Invoke(new DialogInvokeHandler(dialog.ShowDialog));
                 } else {
-                    form1.ShowDialog();
+                    dialog.ShowDialog();
                 }
             }
         }
@@ -299,10 +299,10 @@ namespace Syrarel.SyncClient.MTPPlugin
             _mediaManagerUpdateLibraryCompleted = mediaManagerUpdateLibraryCompleted;
             _mediaManagerUpdateLibraryStatus = mediaManagerUpdateLibraryStatus;
             //since this is a long running process, extend the lease life time of the remoting object to 2 hours
-            var obj = (MarshalByRefObject)this._mediaManagerUpdateLibraryStarted.Target;
+            var marshalByRef = (MarshalByRefObject)this._mediaManagerUpdateLibraryStarted.Target;
             // The started handler's target must be a MarshalByRefObject; a static handler or a
             // plain object makes this cast or call throw.
-            System.Runtime.Remoting.Lifetime.ILease lease = (System.Runtime.Remoting.Lifetime.ILease)obj.GetLifetimeService();
+            System.Runtime.Remoting.Lifetime.ILease lease = (System.Runtime.Remoting.Lifetime.ILease)marshalByRef.GetLifetimeService();
             lease.Renew(TimeSpan.FromHours(2));
         }
 
@@ -325,9 +325,9 @@ namespace Syrarel.SyncClient.MTPPlugin
 
         public int Compare(string x, string y)
         {
-            Int32 indxX = _itemOrder.IndexOf(new Guid(x));
-            Int32 indxY = _itemOrder.IndexOf(new Guid(y));
-            return Comparer<Int32>.Default.Compare(indxX, indxY);
+            Int32 xIndex = _itemOrder.IndexOf(new Guid(x));
+            Int32 yIndex = _itemOrder.IndexOf(new Guid(y));
+            return Comparer<Int32>.Default.Compare(xIndex, yIndex);
         }
     }
 }

@@ -65,14 +65,14 @@ namespace Syrarel.SyncClient.MTPPlugin
             EventManager.FireEvent(_mediaManagerProcessLibraryStarted, argsToFire, this);
             List<SyncService.PlaylistItem> experiencedItems = new List<SyncService.PlaylistItem>();
 
-            var mtpNotifier = MTPDeviceManager.Instance;
+            var deviceManager = MTPDeviceManager.Instance;
 
             // Queried before Devices is enumerated, so the loop sees the players connected at this
             // call.
-            mtpNotifier.MtpConnector.GetConnectedDevices();
+            deviceManager.MtpConnector.GetConnectedDevices();
 
             var syncClientToMTPConnector = new SyncClientToMTPConnector();
-            foreach (MTPDevice device in mtpNotifier.MtpConnector.Devices.Values)
+            foreach (MTPDevice device in deviceManager.MtpConnector.Devices.Values)
             {
                 if (DeviceFilter.Check(device))
                 {

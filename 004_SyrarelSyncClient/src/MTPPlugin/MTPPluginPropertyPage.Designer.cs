@@ -35,7 +35,7 @@ namespace Syrarel.SyncClient.MTPPlugin
             this.label2 = new System.Windows.Forms.Label();
             this.deviceList = new System.Windows.Forms.ListView();
             this.deviceCol = new System.Windows.Forms.ColumnHeader();
-            this.syndDateCol = new System.Windows.Forms.ColumnHeader();
+            this.syncDateCol = new System.Windows.Forms.ColumnHeader();
             this.syncCol = new System.Windows.Forms.ColumnHeader();
             this.onCol = new System.Windows.Forms.ColumnHeader();
             this.removeButton = new System.Windows.Forms.Button();
@@ -76,7 +76,7 @@ namespace Syrarel.SyncClient.MTPPlugin
             this.deviceList.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
             this.deviceList.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
             this.deviceCol,
-            this.syndDateCol,
+            this.syncDateCol,
             this.syncCol,
             this.onCol});
             this.deviceList.Location = new System.Drawing.Point(16, 119);
@@ -92,10 +92,10 @@ namespace Syrarel.SyncClient.MTPPlugin
             this.deviceCol.Text = "Device Name";
             this.deviceCol.Width = 139;
             // 
-            // syndDateCol
+            // syncDateCol
             // 
-            this.syndDateCol.Text = "Last Sync";
-            this.syndDateCol.Width = 70;
+            this.syncDateCol.Text = "Last Sync";
+            this.syncDateCol.Width = 70;
             // 
             // syncCol
             // 
@@ -153,7 +153,7 @@ namespace Syrarel.SyncClient.MTPPlugin
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.ListView deviceList;
         private System.Windows.Forms.ColumnHeader deviceCol;
-        private System.Windows.Forms.ColumnHeader syndDateCol;
+        private System.Windows.Forms.ColumnHeader syncDateCol;
         private System.Windows.Forms.Button removeButton;
         private System.Windows.Forms.ColumnHeader syncCol;
         private System.Windows.Forms.ColumnHeader onCol;

@@ -90,11 +90,11 @@ namespace Syrarel.SyncClient.MTPPlugin
             string[] connectedDevices = mtpConnector.EnumerateConnectedDevices();
 
             List<string> foundDevices = new List<string>();
-            foreach (string aConnectedDevice in connectedDevices)
+            foreach (string connectedDevice in connectedDevices)
             {
-                if (!_knownMTPDevices.Contains(aConnectedDevice))
+                if (!_knownMTPDevices.Contains(connectedDevice))
                 {
-                    foundDevices.Add(aConnectedDevice);
+                    foundDevices.Add(connectedDevice);
                 }
             }
 
